@@ -110,13 +110,12 @@ namespace PEOfficeAddIn.Util.Mail
             //add one or more attachment
             if (!string.IsNullOrEmpty(file))
             {
-                // Names are split on ',' with no trimming, so "a.txt, b.txt" looks for " b.txt".
                 // Each name must be an existing file, or the Attachment constructor throws.
                 string[] files = file.Split(',');
 
                 foreach (string f in files)
                 {
-                    msg.Attachments.Add(new System.Net.Mail.Attachment(f));
+                    msg.Attachments.Add(new System.Net.Mail.Attachment(f.Trim()));
                 }
             }
 

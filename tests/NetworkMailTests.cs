@@ -34,7 +34,7 @@ namespace PEOfficeAddIn.Util.Mail.Tests
             string subject = "Report " + Guid.NewGuid();
             string a = MakeFile("first"), b = MakeFile("second");
 
-            Assert.True(NetworkMail.SendMail("me@localhost", "secret", "you@localhost, them@localhost", subject, "See attached.", a + "," + b));
+            Assert.True(NetworkMail.SendMail("me@localhost", "secret", "you@localhost, them@localhost", subject, "See attached.", a + ", " + b));
 
             string mail = Arrived(subject);
             Assert.Contains("X-RcptTo: you@localhost, them@localhost", mail);
