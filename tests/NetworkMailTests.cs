@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using PEOfficeAddIn.Util.Mail;
 using Xunit;
 
 namespace PEOfficeAddIn.Util.Mail.Tests
