@@ -28,6 +28,8 @@ namespace PEOfficeAddIn.Util.Mail
 
                 //Create the client, the SMTP server is smtp.<sender's domain>
                 smtpClient = CreateSmtpClient(fromAddr, fromPwd);
+                //close the message and its attachment files before the caller's handler runs
+                smtpClient.SendCompleted += (sender, e) => msg.Dispose();
                 smtpClient.SendCompleted += smtpSendCompleted;
                 // Returns before delivery. Success or failure arrives only through SendCompleted;
                 // the client and the attachment files stay in use until then.
@@ -39,7 +41,7 @@ namespace PEOfficeAddIn.Util.Mail
                 smtpClient = null;
 
                 //trigger the completed event
-                smtpSendCompleted(null, new AsyncCompletedEventArgs(e, true, null));
+                smtpSendCompleted(null, new AsyncCompletedEventArgs(e, false, null));
             }
 
             return smtpClient;
@@ -60,10 +62,10 @@ namespace PEOfficeAddIn.Util.Mail
             bool bRet = false;
             try
             {
-                MailMessage msg = CreateMailMessage(fromAddr, toAddr, subject, body, file);
+                using MailMessage msg = CreateMailMessage(fromAddr, toAddr, subject, body, file);
 
                 //Create the client, the SMTP server is smtp.<sender's domain>
-                SmtpClient smtpClient = CreateSmtpClient(fromAddr, fromPwd);
+                using SmtpClient smtpClient = CreateSmtpClient(fromAddr, fromPwd);
 
                 //Now send the email
                 //
@@ -113,9 +115,18 @@ namespace PEOfficeAddIn.Util.Mail
                 // Each name must be an existing file, or the Attachment constructor throws.
                 string[] files = file.Split(',');
 
-                foreach (string f in files)
+                try
                 {
-                    msg.Attachments.Add(new System.Net.Mail.Attachment(f.Trim()));
+                    foreach (string f in files)
+                    {
+                        msg.Attachments.Add(new System.Net.Mail.Attachment(f.Trim()));
+                    }
+                }
+                catch
+                {
+                    //close the files attached so far, the caller never gets the message
+                    msg.Dispose();
+                    throw;
                 }
             }
 

@@ -27,6 +27,13 @@ namespace PEOfficeAddIn.Util.Mail.Tests
             return path;
         }
 
+        //an attached file must be closed once the send is over, so it can be opened for writing alone
+        static void AssertReleased(params string[] paths)
+        {
+            foreach (string path in paths)
+                File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
         [Fact]
         public void SendMailDeliversToAllRecipientsWithAttachments()
         {
@@ -34,6 +41,7 @@ namespace PEOfficeAddIn.Util.Mail.Tests
             string a = MakeFile("first"), b = MakeFile("second");
 
             Assert.True(NetworkMail.SendMail("me@localhost", "secret", "you@localhost, them@localhost", subject, "See attached.", a + ", " + b));
+            AssertReleased(a, b);
 
             string mail = Arrived(subject);
             Assert.Contains("X-RcptTo: you@localhost, them@localhost", mail);
@@ -48,30 +56,34 @@ namespace PEOfficeAddIn.Util.Mail.Tests
         public void SendMailSyncReportsSuccessThroughCallback()
         {
             string subject = "Async " + Guid.NewGuid();
+            string a = MakeFile("first");
             AsyncCompletedEventArgs result = null;
             ManualResetEventSlim done = new ManualResetEventSlim();
 
-            var client = NetworkMail.SendMailSync("me@localhost", "secret", "you@localhost", subject, "Hello.", null, (s, e) => { result = e; done.Set(); });
+            var client = NetworkMail.SendMailSync("me@localhost", "secret", "you@localhost", subject, "Hello.", a, (s, e) => { result = e; done.Set(); });
 
             Assert.NotNull(client);
             Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
             Assert.Null(result.Error);
+            AssertReleased(a);
             Assert.Contains("Hello.", Arrived(subject));
         }
 
         [Fact]
         public void FailedSendsAreReported()
         {
-            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt"), a = MakeFile("first");
             Assert.False(NetworkMail.SendMail("nobody", "secret", "you@localhost", "No domain", "Body", null));
-            Assert.False(NetworkMail.SendMail("me@localhost", "secret", "you@localhost", "No file", "Body", missing));
+            Assert.False(NetworkMail.SendMail("me@localhost", "secret", "you@localhost", "No file", "Body", a + "," + missing));
+            Assert.False(NetworkMail.SendMail("me@nowhere.invalid", "secret", "you@localhost", "No server", "Body", a));
+            AssertReleased(a);
 
             AsyncCompletedEventArgs result = null;
             var client = NetworkMail.SendMailSync("me@localhost", "secret", "you@localhost", "No file", "Body", missing, (s, e) => result = e);
 
             Assert.Null(client);
             Assert.IsType<FileNotFoundException>(result.Error);
-            Assert.True(result.Cancelled);
+            Assert.False(result.Cancelled);
         }
     }
 }
