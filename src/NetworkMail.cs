@@ -105,8 +105,8 @@ namespace PEOfficeAddIn.Util.Mail
             MailMessage msg = new MailMessage(fromAddr, toAddr, subject, body);
             // Encoding.Default is the machine's ANSI code page, so subject and body text depends
             // on the sender's system locale.
-            msg.SubjectEncoding = System.Text.Encoding.Default;
-            msg.BodyEncoding = System.Text.Encoding.Default;
+            msg.SubjectEncoding = Encoding.Default;
+            msg.BodyEncoding = Encoding.Default;
             msg.Priority = MailPriority.High;
 
             //add one or more attachment
@@ -119,7 +119,7 @@ namespace PEOfficeAddIn.Util.Mail
                 {
                     foreach (string f in files)
                     {
-                        msg.Attachments.Add(new System.Net.Mail.Attachment(f.Trim()));
+                        msg.Attachments.Add(new Attachment(f.Trim()));
                     }
                 }
                 catch
