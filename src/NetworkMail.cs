@@ -103,8 +103,8 @@ namespace PEOfficeAddIn.Util.Mail
         {
             //From - To, Sub, and body
             MailMessage msg = new MailMessage(fromAddr, toAddr, subject, body);
-            // Encoding.Default is the machine's ANSI code page, so subject and body text depends
-            // on the sender's system locale.
+            // Encoding.Default is UTF-8 on .NET (not the ANSI code page of .NET Framework), so
+            // subject and body go out as UTF-8 whatever the sender's system locale.
             msg.SubjectEncoding = Encoding.Default;
             msg.BodyEncoding = Encoding.Default;
             msg.Priority = MailPriority.High;
